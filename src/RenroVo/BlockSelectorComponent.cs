@@ -158,10 +158,7 @@ namespace RenroVo
 
             // The name is appended after its children, so nested block names appear before their
             // parent's name in the output.
-            if (decomposeAll)
-            {
-                names.Add(instanceDefinition.Name);
-            }
+            names.Add(instanceDefinition.Name);
         }
 
         private void ExtractCurrentLevelGeometry(InstanceObject instanceObject, List<GeometryBase> geometries)

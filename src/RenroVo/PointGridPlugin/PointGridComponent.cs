@@ -72,7 +72,7 @@ namespace RenroVo.PointGridPlugin
             GH_Path path = new GH_Path(0);
 
             // 根据顺序调整起始点和遍历方向
-            int rowDirection = (order == 2 || order == 3) ? -1 : 1;
+            int rowDirection = (order == 0 || order == 1) ? -1 : 1;
             int columnDirection = (order == 1 || order == 3) ? -1 : 1;
 
             // 创建点网格

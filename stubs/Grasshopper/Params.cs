@@ -1,0 +1,72 @@
+// Plain stand-in for Grasshopper (the host program that loads this plug-in), written for this project.
+using System.Collections.Generic;
+using Grasshopper.Kernel.Parameters;
+using Rhino.Geometry;
+
+namespace Grasshopper.Kernel.Parameters
+{
+    /// <summary>
+    /// One input or output of a component: what it is called, what type it holds, and its data.
+    /// A default given at registration is its data until the host sets other data.
+    /// </summary>
+    public class GH_Parameter
+    {
+        public string Name { get; set; }
+        public string NickName { get; set; }
+        public string Description { get; set; }
+        public string TypeName { get; set; }
+        public GH_ParamAccess Access { get; set; }
+        public bool Optional { get; set; }
+        public List<object> Data { get; } = new List<object>();
+    }
+}
+
+namespace Grasshopper.Kernel
+{
+    public abstract class GH_ParamManager
+    {
+        private readonly List<GH_Parameter> parameters;
+
+        protected GH_ParamManager(List<GH_Parameter> parameters)
+        {
+            this.parameters = parameters;
+        }
+
+        public GH_Parameter this[int index] => parameters[index];
+
+        private int Add(string typeName, string name, string nickname, string description, GH_ParamAccess access, object defaultValue)
+        {
+            var parameter = new GH_Parameter { Name = name, NickName = nickname, Description = description, TypeName = typeName, Access = access };
+            if (defaultValue != null) parameter.Data.Add(defaultValue);
+            parameters.Add(parameter);
+            return parameters.Count - 1;
+        }
+
+        public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Geometry", name, nickname, description, access, null);
+        public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Point", name, nickname, description, access, null);
+        public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int? defaultValue = null) => Add("Integer", name, nickname, description, access, defaultValue);
+        public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double? defaultValue = null) => Add("Number", name, nickname, description, access, defaultValue);
+        public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string defaultValue = null) => Add("Text", name, nickname, description, access, defaultValue);
+        public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool? defaultValue = null) => Add("Boolean", name, nickname, description, access, defaultValue);
+        public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Curve", name, nickname, description, access, null);
+        public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane? defaultValue = null) => Add("Plane", name, nickname, description, access, defaultValue);
+        public int AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Surface", name, nickname, description, access, null);
+        public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Brep", name, nickname, description, access, null);
+        public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Generic", name, nickname, description, access, null);
+        public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Colour", name, nickname, description, access, null);
+    }
+
+    public class GH_InputParamManager : GH_ParamManager
+    {
+        public GH_InputParamManager(List<GH_Parameter> parameters) : base(parameters)
+        {
+        }
+    }
+
+    public class GH_OutputParamManager : GH_ParamManager
+    {
+        public GH_OutputParamManager(List<GH_Parameter> parameters) : base(parameters)
+        {
+        }
+    }
+}

@@ -1,0 +1,236 @@
+// Plain stand-in for Rhino's RhinoCommon (the CAD host), written for this project: a surface is a four-cornered
+// planar patch and a brep a set of planar polygon faces. The Unroller only lays a brep that is already flat (all
+// faces in one plane) onto world XY; this stand-in does not unfold bent breps.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Rhino.Geometry
+{
+    public enum LoftType { Normal, Loose, Tight, Straight, Developable, Uniform }
+
+    public class Surface : GeometryBase
+    {
+        private Point3d a, b, c, d;
+
+        public Surface(Point3d a, Point3d b, Point3d c, Point3d d) { this.a = a; this.b = b; this.c = c; this.d = d; }
+
+        private Vector3d Normal => Vector3d.Unit(Vector3d.CrossProduct(b - a, d - a));
+
+        public Surface Offset(double distance, double tolerance)
+        {
+            Vector3d move = Normal * distance;
+            return new Surface(a + move, b + move, c + move, d + move);
+        }
+
+        public Brep ToBrep()
+        {
+            var brep = new Brep();
+            brep.AddFace(new[] { a, b, c, d });
+            return brep;
+        }
+
+        public override BoundingBox GetBoundingBox(bool accurate) => BoundingBox.FromPoints(new[] { a, b, c, d });
+
+        public override bool Transform(Transform xform)
+        {
+            a = xform.Apply(a); b = xform.Apply(b); c = xform.Apply(c); d = xform.Apply(d);
+            return true;
+        }
+    }
+
+    public class BrepEdge : Curve
+    {
+        internal BrepEdge(Point3d from, Point3d to) : base(new[] { from, to }) { }
+    }
+
+    public class Brep : GeometryBase
+    {
+        private const double EdgeTolerance = 1e-6;
+        private readonly List<Point3d[]> faces = new List<Point3d[]>();
+
+        // Each face is a closed loop without the repeated closing point.
+        public IReadOnlyList<Point3d[]> Faces => faces;
+
+        internal void AddFace(Point3d[] loop) => faces.Add((Point3d[])loop.Clone());
+
+        public void Append(Brep other)
+        {
+            foreach (Point3d[] face in other.faces) AddFace(face);
+        }
+
+        public Brep DuplicateBrep()
+        {
+            var copy = new Brep();
+            copy.Append(this);
+            return copy;
+        }
+
+        public override GeometryBase Duplicate() => DuplicateBrep();
+
+        // Every edge once, in face order then loop order; edges shared by two faces are listed once.
+        public BrepEdge[] Edges
+        {
+            get
+            {
+                var edges = new List<BrepEdge>();
+                foreach (Point3d[] face in faces)
+                {
+                    for (int i = 0; i < face.Length; i++)
+                    {
+                        Point3d p = face[i], q = face[(i + 1) % face.Length];
+                        if (!edges.Any(e => SameEdge(e.PointAtStart, e.PointAtEnd, p, q, EdgeTolerance))) edges.Add(new BrepEdge(p, q));
+                    }
+                }
+                return edges.ToArray();
+            }
+        }
+
+        public Curve[] DuplicateEdgeCurves() => Edges.Select(e => e.DuplicateCurve()).ToArray();
+
+        private static bool SameEdge(Point3d a0, Point3d a1, Point3d b0, Point3d b1, double tolerance) =>
+            (a0.DistanceTo(b0) <= tolerance && a1.DistanceTo(b1) <= tolerance) ||
+            (a0.DistanceTo(b1) <= tolerance && a1.DistanceTo(b0) <= tolerance);
+
+        // Newell's method: the unit normal of a planar polygon loop.
+        internal static Vector3d FaceNormal(Point3d[] face)
+        {
+            var n = Vector3d.Zero;
+            for (int i = 0; i < face.Length; i++)
+            {
+                Point3d p = face[i], q = face[(i + 1) % face.Length];
+                n += new Vector3d((p.Y - q.Y) * (p.Z + q.Z), (p.Z - q.Z) * (p.X + q.X), (p.X - q.X) * (p.Y + q.Y));
+            }
+            return Vector3d.Unit(n);
+        }
+
+        // Ruled faces between segment i of each section and segment i of the next one.
+        private static Brep Ruled(IList<Point3d[]> sections, bool closed)
+        {
+            var brep = new Brep();
+            int count = sections.Count;
+            for (int k = 0; k < (closed && count > 2 ? count : count - 1); k++)
+            {
+                Point3d[] s = sections[k], t = sections[(k + 1) % count];
+                for (int i = 0; i + 1 < Math.Min(s.Length, t.Length); i++)
+                {
+                    // Drop corners that coincide (a section shrunk to a point gives triangles).
+                    var loop = new List<Point3d>();
+                    foreach (Point3d p in new[] { s[i], s[i + 1], t[i + 1], t[i] })
+                        if (!loop.Any(x => x.DistanceTo(p) < EdgeTolerance)) loop.Add(p);
+                    if (loop.Count >= 3) brep.AddFace(loop.ToArray());
+                }
+            }
+            return brep;
+        }
+
+        public static Brep[] CreateFromLoft(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed)
+        {
+            var sections = curves.Select(c => c.Points).ToList();
+            if (sections.Count == 0) return new Brep[0];
+            if (!start.IsUnset) sections.Insert(0, Enumerable.Repeat(start, sections[0].Length).ToArray());
+            if (!end.IsUnset) sections.Add(Enumerable.Repeat(end, sections[sections.Count - 1].Length).ToArray());
+            if (sections.Count < 2) return new Brep[0];
+            return new[] { Ruled(sections, closed) };
+        }
+
+        public static Brep[] CreateFromSweep(Curve rail, Curve shape, bool closed, double tolerance)
+        {
+            // A closed rail repeats its start point, so its last copy meets the first and no extra closing is needed.
+            Point3d[] railPoints = rail.Points;
+            Point3d[] shapePoints = shape.Points;
+            var sections = railPoints.Select(r => shapePoints.Select(p => p + (r - railPoints[0])).ToArray()).ToList();
+            return new[] { Ruled(sections, false) };
+        }
+
+        public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops, double tolerance)
+        {
+            var result = new List<Brep>();
+            foreach (Curve loop in inputLoops.Where(c => c.IsClosed))
+            {
+                var brep = new Brep();
+                Point3d[] points = loop.Points;
+                brep.AddFace(points.Take(points.Length - 1).ToArray());
+                result.Add(brep);
+            }
+            return result.Count == 0 ? null : result.ToArray();
+        }
+
+        public static Brep[] JoinBreps(IEnumerable<Brep> brepsToJoin, double tolerance)
+        {
+            List<Brep> breps = brepsToJoin.ToList();
+            List<BrepEdge[]> edges = breps.Select(b => b.Edges).ToList();
+            int[] parent = Enumerable.Range(0, breps.Count).ToArray();
+            int Root(int i) => parent[i] == i ? i : parent[i] = Root(parent[i]);
+            for (int i = 0; i < breps.Count; i++)
+                for (int j = i + 1; j < breps.Count; j++)
+                    if (edges[i].Any(e => edges[j].Any(f => SameEdge(e.PointAtStart, e.PointAtEnd, f.PointAtStart, f.PointAtEnd, tolerance))))
+                        parent[Root(j)] = Root(i);
+
+            var result = new List<Brep>();
+            foreach (var group in Enumerable.Range(0, breps.Count).GroupBy(Root))
+            {
+                // Snap corners within tolerance onto one vertex so the joined faces share their edges exactly.
+                var vertices = new List<Point3d>();
+                Point3d Snap(Point3d p)
+                {
+                    foreach (Point3d v in vertices) if (v.DistanceTo(p) <= tolerance) return v;
+                    vertices.Add(p);
+                    return p;
+                }
+                var joined = new Brep();
+                foreach (int i in group)
+                    foreach (Point3d[] face in breps[i].faces) joined.faces.Add(face.Select(Snap).ToArray());
+                result.Add(joined);
+            }
+            return result.ToArray();
+        }
+
+        public override BoundingBox GetBoundingBox(bool accurate) => BoundingBox.FromPoints(faces.SelectMany(f => f));
+
+        public override bool Transform(Transform xform)
+        {
+            foreach (Point3d[] face in faces)
+                for (int i = 0; i < face.Length; i++) face[i] = xform.Apply(face[i]);
+            return true;
+        }
+
+        public override string ToString()
+        {
+            BoundingBox box = GetBoundingBox(true);
+            return $"Brep {faces.Count} faces {box.Min} .. {box.Max}";
+        }
+    }
+
+    public class Unroller
+    {
+        private readonly Brep brep;
+        private readonly List<Curve> curves = new List<Curve>();
+
+        public Unroller(Brep brep) { this.brep = brep; }
+
+        public void AddFollowingGeometry(Curve curve) => curves.Add(curve);
+
+        public Brep[] PerformUnroll(out Curve[] unrolledCurves, out Point3d[] unrolledPoints, out TextDot[] unrolledDots)
+        {
+            unrolledCurves = null;
+            unrolledPoints = null;
+            unrolledDots = null;
+            if (brep.Faces.Count == 0) return null;
+
+            Point3d[] first = brep.Faces[0];
+            Vector3d normal = Brep.FaceNormal(first);
+            Vector3d xAxis = first[1] - first[0];
+            if (brep.Faces.SelectMany(f => f).Any(p => Math.Abs(Vector3d.Dot(p - first[0], normal)) > 1e-6)) return null;
+
+            Transform xform = Transform.PlaneToPlane(new Plane(first[0], xAxis, Vector3d.CrossProduct(normal, xAxis)), Plane.WorldXY);
+            Brep flat = brep.DuplicateBrep();
+            flat.Transform(xform);
+            unrolledCurves = curves.Select(c => c.DuplicateCurve()).ToArray();
+            foreach (Curve curve in unrolledCurves) curve.Transform(xform);
+            unrolledPoints = new Point3d[0];
+            unrolledDots = new TextDot[0];
+            return new[] { flat };
+        }
+    }
+}
