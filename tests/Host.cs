@@ -1,7 +1,10 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 using Grasshopper.Kernel;
 using QuateTia;
 
@@ -42,5 +45,30 @@ namespace RenroVo.Tests
         public static List<string> Errors(this GH_Component component) => component.RuntimeMessages(GH_RuntimeMessageLevel.Error);
 
         public static List<string> Warnings(this GH_Component component) => component.RuntimeMessages(GH_RuntimeMessageLevel.Warning);
+
+        // Runs the action while a timer on this thread closes every message box that shows up, and
+        // returns their texts (Mono's message box keeps its text in msgbox_text).
+        public static List<string> ClosingMessageBoxes(Func<Task> action)
+        {
+            var texts = new List<string>();
+            var textField = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
+                .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().DeclaringType == typeof(MessageBox)).ToList())
+                    {
+                        texts.Add((string)textField.GetValue(box));
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                var task = action();
+                while (!task.IsCompleted) Application.DoEvents();
+                task.GetAwaiter().GetResult();
+            }
+            return texts;
+        }
     }
 }

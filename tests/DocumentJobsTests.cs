@@ -1,0 +1,117 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using Rhino;
+using Rhino.DocObjects;
+using Rhino.Geometry;
+using Xunit;
+
+namespace RenroVo.Tests
+{
+    public class DocumentJobsTests
+    {
+        public DocumentJobsTests() => Host.SetLicence(true, true);
+
+        [Fact]
+        public void BakeAddsTheGeometryToTheDocumentOnTheNamedLayerMadeOnce()
+        {
+            var doc = RhinoDoc.ActiveDoc;
+            int objectCount = doc.Objects.Count();
+            var bake = new BakeGeometryComponent().SolveWith(new Rhino.Geometry.Point(new Point3d(7, 7, 7)), "BakeLayer");
+            Assert.Equal("Baking not activated.", Assert.Single(bake.Out(0)));
+            Assert.Equal(objectCount, doc.Objects.Count());
+
+            var ids = new[] { bake.SolveWith(null, null, true), bake.SolveWith(null, null, true) }
+                .Select(c => Guid.Parse((string)Assert.Single(c.Out(0)))).ToList();
+
+            Assert.Equal(objectCount + 2, doc.Objects.Count());
+            foreach (var id in ids)
+            {
+                var baked = doc.Objects.Find(id);
+                Assert.Equal("BakeLayer", doc.Layers[baked.Attributes.LayerIndex].Name);
+                Assert.Equal(new Point3d(7, 7, 7), ((Rhino.Geometry.Point)baked.Geometry).Location);
+            }
+            Assert.Single(Enumerable.Range(0, doc.Layers.Count), i => doc.Layers[i].Name == "BakeLayer");
+        }
+
+        // OuterBlock holds a line and an instance of InnerBlock, which holds a point.
+        private static (InstanceObject Instance, Curve Line, Rhino.Geometry.Point Point) PutBlocksIntoDocument()
+        {
+            var doc = RhinoDoc.ActiveDoc;
+            var point = new Rhino.Geometry.Point(new Point3d(1, 2, 0));
+            var line = new Curve(new[] { new Point3d(0, 0, 0), new Point3d(5, 0, 0) });
+            var inner = new InstanceDefinition("InnerBlock", new[] { new RhinoObject(point, null) });
+            var outer = new InstanceDefinition("OuterBlock", new[] { new RhinoObject(line, null), new InstanceObject(inner) });
+            doc.InstanceDefinitions.Add(inner);
+            doc.InstanceDefinitions.Add(outer);
+            var instance = new InstanceObject(outer);
+            doc.Objects.Add(instance);
+            return (instance, line, point);
+        }
+
+        [Fact]
+        public void BlockExpandsByNameAndByGuidWithNestedNamesBeforeTheirParent()
+        {
+            var (instance, line, point) = PutBlocksIntoDocument();
+            var block = new BlockSelectorComponent();
+
+            block.SolveWith(null, new[] { "OuterBlock" }, true);
+            Assert.Equal(new object[] { line, point }, block.Out(0));
+            Assert.Equal(new object[] { "InnerBlock", "OuterBlock" }, block.Out(1));
+
+            block.SolveWith(null, null, false);
+            Assert.Equal(new object[] { line }, block.Out(0));
+            Assert.Equal(new object[] { "OuterBlock" }, block.Out(1));
+
+            block.SolveWith(new[] { instance.Id.ToString() }, null, false);
+            Assert.Equal(line, block.Out(0)[0]);
+            Assert.Equal("InnerBlock", ((TextDot)block.Out(0)[1]).Text);
+            Assert.Equal(new object[] { "OuterBlock" }, block.Out(1));
+
+            block.SolveWith(null, null, true);
+            Assert.Equal(new object[] { line, point }, block.Out(0));
+            Assert.Equal(new object[] { "InnerBlock", "OuterBlock" }, block.Out(1));
+            Assert.Empty(block.Errors().Concat(block.Warnings()));
+        }
+
+        [Fact]
+        public void BlockReportsBadGuidsMissingBlocksAndNoInput()
+        {
+            var doc = RhinoDoc.ActiveDoc;
+            Guid plain = doc.Objects.Add(new Rhino.Geometry.Point(new Point3d(-3, -3, 0)), new ObjectAttributes());
+            var block = new BlockSelectorComponent().SolveWith(new[] { "not-a-guid", plain.ToString() }, null);
+            Assert.Equal(new[] { "GUID格式无效。" }, block.Errors());
+            Assert.Equal(new[] { $"GUID '{plain}' 无法对应到一个存在的块实例。" }, block.Warnings());
+
+            block.SolveWith(new string[0], new[] { "NoSuchBlock" });
+            Assert.Equal(new[] { "块名称 'NoSuchBlock' 无法对应到一个存在的块定义。" }, block.Warnings());
+
+            block.Params.Input[1].Data.Clear();
+            block.SolveWith();
+            Assert.Equal(new[] { "请提供GUIDs或块名称。" }, block.Warnings());
+            Assert.Empty(block.Out(0));
+        }
+
+        [Fact]
+        public void AttributesOfTheMatchingDocumentObject()
+        {
+            var doc = RhinoDoc.ActiveDoc;
+            int layer = doc.Layers.Add(new Layer { Name = "Steel", Color = Color.Blue });
+            int material = doc.Materials.Add(new Material { Name = "Iron" });
+            var beam = new Curve(new[] { new Point3d(100, 100, 0), new Point3d(103, 104, 0) });
+            doc.Objects.Add(new RhinoObject(beam, new ObjectAttributes { LayerIndex = layer, MaterialIndex = material }) { Name = "Beam" });
+            var column = new Curve(new[] { new Point3d(200, 100, 0), new Point3d(200, 100, 9) });
+            doc.Objects.Add(new RhinoObject(column, new ObjectAttributes { LayerIndex = layer }) { Name = "Column" });
+
+            var attributes = new GetObjectAttributesComponent().SolveWith(beam.DuplicateCurve());
+            Assert.Equal(new object[] { "Beam", "Steel", Color.Blue, "Iron" }, Enumerable.Range(0, 4).Select(i => Assert.Single(attributes.Out(i))));
+
+            attributes.SolveWith(column.DuplicateCurve());
+            Assert.Equal(new object[] { "Column", "无材质" }, new[] { attributes.Out(0)[0], attributes.Out(3)[0] });
+
+            attributes.SolveWith(new Curve(new[] { new Point3d(100, 100, 0), new Point3d(103, 104.01, 0) }));
+            Assert.Equal(new[] { "未找到对应的 Rhino 对象!" }, attributes.Warnings());
+            Assert.Empty(attributes.Out(0));
+        }
+    }
+}
