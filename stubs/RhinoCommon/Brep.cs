@@ -113,25 +113,16 @@ namespace Rhino.Geometry
             {
                 Point3d[] s = sections[k], t = sections[(k + 1) % count];
                 for (int i = 0; i + 1 < Math.Min(s.Length, t.Length); i++)
-                {
-                    // Drop corners that coincide (a section shrunk to a point gives triangles).
-                    var loop = new List<Point3d>();
-                    foreach (Point3d p in new[] { s[i], s[i + 1], t[i + 1], t[i] })
-                        if (!loop.Any(x => x.DistanceTo(p) < EdgeTolerance)) loop.Add(p);
-                    if (loop.Count >= 3) brep.AddFace(loop.ToArray());
-                }
+                    brep.AddFace(new[] { s[i], s[i + 1], t[i + 1], t[i] });
             }
             return brep;
         }
 
+        // Straight lofts only; the plug-in passes no start or end point (Point3d.Unset).
         public static Brep[] CreateFromLoft(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed)
         {
             var sections = curves.Select(c => c.Points).ToList();
-            if (sections.Count == 0) return new Brep[0];
-            if (!start.IsUnset) sections.Insert(0, Enumerable.Repeat(start, sections[0].Length).ToArray());
-            if (!end.IsUnset) sections.Add(Enumerable.Repeat(end, sections[sections.Count - 1].Length).ToArray());
-            if (sections.Count < 2) return new Brep[0];
-            return new[] { Ruled(sections, closed) };
+            return sections.Count < 2 ? new Brep[0] : new[] { Ruled(sections, closed) };
         }
 
         public static Brep[] CreateFromSweep(Curve rail, Curve shape, bool closed, double tolerance)

@@ -16,8 +16,6 @@ namespace Rhino.Geometry
         public static Point3d Origin => new Point3d(0, 0, 0);
         public static Point3d Unset => new Point3d(-1.23432101234321e+308, -1.23432101234321e+308, -1.23432101234321e+308);
 
-        internal bool IsUnset => X == Unset.X && Y == Unset.Y && Z == Unset.Z;
-
         public double DistanceTo(Point3d other) => (this - other).Length;
 
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
@@ -229,19 +227,13 @@ namespace Rhino.Geometry
         public override bool Transform(Transform xform) { Point = xform.Apply(Point); return true; }
     }
 
+    // A text object; the plug-in only casts to it, so it holds its position alone.
     public class TextEntity : GeometryBase
     {
-        public string PlainText { get; set; } = "";
-        public Plane Plane { get; set; } = Plane.WorldXY;
+        public Point3d Location { get; set; }
 
-        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Plane.Origin, Plane.Origin);
-
-        public override bool Transform(Transform xform)
-        {
-            Point3d o = Plane.Origin;
-            Plane = new Plane(xform.Apply(o), xform.Apply(o + Plane.XAxis) - xform.Apply(o), xform.Apply(o + Plane.YAxis) - xform.Apply(o));
-            return true;
-        }
+        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Location, Location);
+        public override bool Transform(Transform xform) { Location = xform.Apply(Location); return true; }
     }
 }
 
