@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
 using QuateTia;
@@ -46,9 +45,11 @@ namespace RenroVo.Tests
 
         public static List<string> Warnings(this GH_Component component) => component.RuntimeMessages(GH_RuntimeMessageLevel.Warning);
 
-        // Runs the action while a timer on this thread closes every message box that shows up, and
-        // returns their texts (Mono's message box keeps its text in msgbox_text).
-        public static List<string> ClosingMessageBoxes(Func<Task> action)
+        // Runs the action while a timer on this thread answers the windows it opens: it types the
+        // serial into the activation dialog and confirms it, and closes every message box, keeping its
+        // text (Mono's message box holds it in msgbox_text). Then pumps messages until that many
+        // message boxes were closed, ten seconds at most.
+        public static List<string> AnswerDialogs(Action action, string serial, int messageBoxes)
         {
             var texts = new List<string>();
             var textField = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
@@ -57,16 +58,24 @@ namespace RenroVo.Tests
             {
                 timer.Tick += (sender, e) =>
                 {
-                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().DeclaringType == typeof(MessageBox)).ToList())
+                    foreach (var form in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        texts.Add((string)textField.GetValue(box));
-                        box.Close();
+                        if (form is LicenseActivationForm dialog)
+                        {
+                            dialog.Controls.OfType<TextBox>().Single().Text = serial;
+                            ((Button)dialog.AcceptButton).PerformClick();
+                        }
+                        else if (form.GetType().DeclaringType == typeof(MessageBox))
+                        {
+                            texts.Add((string)textField.GetValue(form));
+                            form.Close();
+                        }
                     }
                 };
                 timer.Start();
-                var task = action();
-                while (!task.IsCompleted) Application.DoEvents();
-                task.GetAwaiter().GetResult();
+                action();
+                var deadline = DateTime.Now.AddSeconds(10);
+                while (texts.Count < messageBoxes && DateTime.Now < deadline) Application.DoEvents();
             }
             return texts;
         }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using QuateTia;
@@ -60,16 +59,16 @@ namespace RenroVo.Tests
         }
 
         [Fact]
-        public void ActivationMenuAndSerialActivationAgainstUnreachableDatabase()
+        public void ActivationMenuOpensTheDialogAndActivatesTheTypedSerial()
         {
             var menu = new ContextMenuStrip();
             new LicenseActivationComponent().AppendMenuItems(menu);
-            Assert.Equal("激活插件", Assert.Single(menu.Items.Cast<ToolStripItem>()).Text);
+            var item = Assert.Single(menu.Items.Cast<ToolStripItem>());
+            Assert.Equal("激活插件", item.Text);
 
             Host.SetLicence(true, false);
-            Assert.Equal(new[] { "序列号不能为空" }, Host.ClosingMessageBoxes(() => GH_PluginLicenseManager.ActivateSerialAsync("  ")));
-            var texts = Host.ClosingMessageBoxes(() => GH_PluginLicenseManager.ActivateSerialAsync("ABCD-1234"));
-            Assert.StartsWith("激活发生错误", Assert.Single(texts));
+            Assert.Equal(new[] { "序列号不能为空" }, Host.AnswerDialogs(item.PerformClick, "  ", 1));
+            Assert.StartsWith("激活发生错误", Assert.Single(Host.AnswerDialogs(item.PerformClick, "ABCD-1234", 1)));
             Assert.False(GH_PluginLicenseManager.IsLicensed());
         }
 
@@ -131,11 +130,7 @@ namespace RenroVo.Tests
             using (var key = Registry.ClassesRoot.CreateSubKey(progId + @"\shell\open\command")) key.SetValue(null, $"\"{browser}\"");
             try
             {
-                var texts = Host.ClosingMessageBoxes(() =>
-                {
-                    new BrowserButtonComponent().SolveWith();
-                    return Task.CompletedTask;
-                });
+                var texts = Host.AnswerDialogs(() => new BrowserButtonComponent().SolveWith(), null, 0);
                 Assert.Empty(texts);
                 for (int i = 0; i < 50 && !File.Exists(opened); i++) Thread.Sleep(100);
                 Assert.Equal("http://plugin-help.example", File.ReadAllText(opened).Trim());

@@ -43,7 +43,6 @@ namespace Grasshopper.Kernel
         {
             Name = name;
             NickName = nickname;
-            Description = description;
             Category = category;
             SubCategory = subCategory;
             Params = new GH_ComponentParamServer();
@@ -53,7 +52,6 @@ namespace Grasshopper.Kernel
 
         public string Name { get; }
         public string NickName { get; }
-        public string Description { get; }
         public string Category { get; }
         public string SubCategory { get; }
         public GH_ComponentParamServer Params { get; }

@@ -13,7 +13,6 @@ namespace Grasshopper.Kernel.Parameters
     {
         public string Name { get; set; }
         public string NickName { get; set; }
-        public string Description { get; set; }
         public string TypeName { get; set; }
         public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
@@ -36,7 +35,7 @@ namespace Grasshopper.Kernel
 
         private int Add(string typeName, string name, string nickname, string description, GH_ParamAccess access, object defaultValue)
         {
-            var parameter = new GH_Parameter { Name = name, NickName = nickname, Description = description, TypeName = typeName, Access = access };
+            var parameter = new GH_Parameter { Name = name, NickName = nickname, TypeName = typeName, Access = access };
             if (defaultValue != null) parameter.Data.Add(defaultValue);
             parameters.Add(parameter);
             return parameters.Count - 1;
