@@ -18,8 +18,6 @@ namespace Grasshopper.Kernel.Data
         public override bool Equals(object obj) => obj is GH_Path other && Indices.SequenceEqual(other.Indices);
 
         public override int GetHashCode() => Indices.Aggregate(17, (hash, i) => hash * 31 + i);
-
-        public override string ToString() => "{" + string.Join(";", Indices) + "}";
     }
 
     /// <summary>
