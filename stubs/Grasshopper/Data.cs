@@ -13,7 +13,7 @@ namespace Grasshopper.Kernel.Data
             Indices = indices;
         }
 
-        public int[] Indices { get; }
+        private int[] Indices { get; }
 
         public override bool Equals(object obj) => obj is GH_Path other && Indices.SequenceEqual(other.Indices);
 

@@ -11,7 +11,6 @@ namespace Grasshopper.Kernel.Parameters
     /// </summary>
     public class GH_Parameter
     {
-        public string Name { get; set; }
         public string NickName { get; set; }
         public string TypeName { get; set; }
         public GH_ParamAccess Access { get; set; }
@@ -33,26 +32,26 @@ namespace Grasshopper.Kernel
 
         public GH_Parameter this[int index] => parameters[index];
 
-        private int Add(string typeName, string name, string nickname, string description, GH_ParamAccess access, object defaultValue)
+        private int Add(string typeName, string nickname, GH_ParamAccess access, object defaultValue)
         {
-            var parameter = new GH_Parameter { Name = name, NickName = nickname, TypeName = typeName, Access = access };
+            var parameter = new GH_Parameter { NickName = nickname, TypeName = typeName, Access = access };
             if (defaultValue != null) parameter.Data.Add(defaultValue);
             parameters.Add(parameter);
             return parameters.Count - 1;
         }
 
-        public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Geometry", name, nickname, description, access, null);
-        public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Point", name, nickname, description, access, null);
-        public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int? defaultValue = null) => Add("Integer", name, nickname, description, access, defaultValue);
-        public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double? defaultValue = null) => Add("Number", name, nickname, description, access, defaultValue);
-        public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string defaultValue = null) => Add("Text", name, nickname, description, access, defaultValue);
-        public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool? defaultValue = null) => Add("Boolean", name, nickname, description, access, defaultValue);
-        public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Curve", name, nickname, description, access, null);
-        public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane? defaultValue = null) => Add("Plane", name, nickname, description, access, defaultValue);
-        public int AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Surface", name, nickname, description, access, null);
-        public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Brep", name, nickname, description, access, null);
-        public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Generic", name, nickname, description, access, null);
-        public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Colour", name, nickname, description, access, null);
+        public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Geometry", nickname, access, null);
+        public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Point", nickname, access, null);
+        public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int? defaultValue = null) => Add("Integer", nickname, access, defaultValue);
+        public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double? defaultValue = null) => Add("Number", nickname, access, defaultValue);
+        public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string defaultValue = null) => Add("Text", nickname, access, defaultValue);
+        public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool? defaultValue = null) => Add("Boolean", nickname, access, defaultValue);
+        public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Curve", nickname, access, null);
+        public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane? defaultValue = null) => Add("Plane", nickname, access, defaultValue);
+        public int AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Surface", nickname, access, null);
+        public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Brep", nickname, access, null);
+        public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Generic", nickname, access, null);
+        public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Colour", nickname, access, null);
     }
 
     public class GH_InputParamManager : GH_ParamManager

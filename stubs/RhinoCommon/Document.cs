@@ -20,7 +20,7 @@ namespace Rhino
 
         public static RhinoDoc ActiveDoc => active ?? (active = new RhinoDoc());
 
-        public double ModelAbsoluteTolerance { get; set; } = 0.001;
+        public double ModelAbsoluteTolerance { get; } = 0.001;
         public ObjectTable Objects { get; } = new ObjectTable();
         public LayerTable Layers { get; } = new LayerTable();
         public MaterialTable Materials { get; } = new MaterialTable();

@@ -114,7 +114,6 @@ namespace Rhino.Geometry
 
         public Point3d From { get; set; }
         public Point3d To { get; set; }
-        public double Length => From.DistanceTo(To);
     }
 
     public struct Transform
