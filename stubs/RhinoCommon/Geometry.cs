@@ -213,6 +213,8 @@ namespace Rhino.Geometry
 
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Location, Location);
         public override bool Transform(Transform xform) { Location = xform.Apply(Location); return true; }
+
+        public override string ToString() => "Point " + Location;
     }
 
     public class TextDot : GeometryBase
@@ -224,6 +226,8 @@ namespace Rhino.Geometry
 
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Point, Point);
         public override bool Transform(Transform xform) { Point = xform.Apply(Point); return true; }
+
+        public override string ToString() => "TextDot " + Text + " " + Point;
     }
 
     // A text object; the plug-in only casts to it, so it holds its position alone.
