@@ -34,29 +34,32 @@ namespace RenroVo.Tests
             Assert.Single(Enumerable.Range(0, doc.Layers.Count), i => doc.Layers[i].Name == "BakeLayer");
         }
 
-        // OuterBlock holds a line and an instance of InnerBlock, which holds a point.
-        private static (InstanceObject Instance, Curve Line, Rhino.Geometry.Point Point) PutBlocksIntoDocument()
+        // OuterBlock holds a line and an instance of InnerBlock, raised by 3, which holds a point.
+        // The outer instance sits at (10, 20, 0).
+        private static (InstanceObject Instance, Curve Line) PutBlocksIntoDocument()
         {
             var doc = RhinoDoc.ActiveDoc;
             var point = new Rhino.Geometry.Point(new Point3d(1, 2, 0));
             var line = new Curve(new[] { new Point3d(0, 0, 0), new Point3d(5, 0, 0) });
             var inner = new InstanceDefinition("InnerBlock", new[] { new RhinoObject(point, null) });
-            var outer = new InstanceDefinition("OuterBlock", new[] { new RhinoObject(line, null), new InstanceObject(inner) });
+            var nested = new InstanceObject(inner) { InstanceXform = Transform.Translation(0, 0, 3) };
+            var outer = new InstanceDefinition("OuterBlock", new[] { new RhinoObject(line, null), nested });
             doc.InstanceDefinitions.Add(inner);
             doc.InstanceDefinitions.Add(outer);
-            var instance = new InstanceObject(outer);
+            var instance = new InstanceObject(outer) { InstanceXform = Transform.Translation(10, 20, 0) };
             doc.Objects.Add(instance);
-            return (instance, line, point);
+            return (instance, line);
         }
 
         [Fact]
-        public void BlockExpandsByNameAndByGuidWithNestedNamesBeforeTheirParent()
+        public void BlockExpandsByNameAndByGuidWhereTheInstancesSitWithNestedNamesBeforeTheirParent()
         {
-            var (instance, line, point) = PutBlocksIntoDocument();
+            var (instance, line) = PutBlocksIntoDocument();
             var block = new BlockSelectorComponent();
 
             block.SolveWith(null, new[] { "OuterBlock" }, true);
-            Assert.Equal(new object[] { line, point }, block.Out(0));
+            Assert.Same(line, block.Out(0)[0]);
+            Assert.Equal(new[] { "Curve 0,0,0 5,0,0", "Point 1,2,3" }, block.Out(0).Select(g => g.ToString()));
             Assert.Equal(new object[] { "InnerBlock", "OuterBlock" }, block.Out(1));
 
             block.SolveWith(null, null, false);
@@ -64,13 +67,13 @@ namespace RenroVo.Tests
             Assert.Equal(new object[] { "OuterBlock" }, block.Out(1));
 
             block.SolveWith(new[] { instance.Id.ToString() }, null, false);
-            Assert.Equal(line, block.Out(0)[0]);
-            Assert.Equal("InnerBlock", ((TextDot)block.Out(0)[1]).Text);
+            Assert.Equal(new[] { "Curve 10,20,0 15,20,0", "TextDot InnerBlock 10,20,3" }, block.Out(0).Select(g => g.ToString()));
             Assert.Equal(new object[] { "OuterBlock" }, block.Out(1));
 
             block.SolveWith(null, null, true);
-            Assert.Equal(new object[] { line, point }, block.Out(0));
+            Assert.Equal(new[] { "Curve 10,20,0 15,20,0", "Point 11,22,3" }, block.Out(0).Select(g => g.ToString()));
             Assert.Equal(new object[] { "InnerBlock", "OuterBlock" }, block.Out(1));
+            Assert.Equal("Curve 0,0,0 5,0,0", line.ToString());
             Assert.Empty(block.Errors().Concat(block.Warnings()));
         }
 

@@ -49,6 +49,9 @@ namespace RenroVo.Tests
         // serial into the activation dialog and confirms it, and closes every message box, keeping its
         // text (Mono's message box holds it in msgbox_text). Then pumps messages until that many
         // message boxes were closed, ten seconds at most.
+        // A message box closed from another thread can stay listed a while, so each window is answered once.
+        private static readonly HashSet<Form> answered = new HashSet<Form>();
+
         public static List<string> AnswerDialogs(Action action, string serial, int messageBoxes)
         {
             var texts = new List<string>();
@@ -58,7 +61,7 @@ namespace RenroVo.Tests
             {
                 timer.Tick += (sender, e) =>
                 {
-                    foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                    foreach (var form in Application.OpenForms.Cast<Form>().Where(answered.Add).ToList())
                     {
                         if (form is LicenseActivationForm dialog)
                         {

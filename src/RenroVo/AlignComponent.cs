@@ -53,8 +53,8 @@ namespace RenroVo
             if (!DA.GetData(2, ref alignmentType)) return;
             DA.GetData(3, ref customDistance); // 获取自定义距离
 
-            // The combined box spans every input. Types 1, 2 and 4 to 7 for points, and 6 and 7
-            // for other geometry, use it.
+            // The combined box spans every input. Types 4 to 7 for points, and 6 and 7 for other
+            // geometry, use it.
             BoundingBox totalBBox = BoundingBox.Empty;
             foreach (var geom in alignGeometry)
             {
@@ -63,7 +63,8 @@ namespace RenroVo
 
             for (int i = 0; i < alignGeometry.Count; i++)
             {
-                GeometryBase geometry = alignGeometry[i];
+                // A copy is moved, so the upstream geometry stays where it is.
+                GeometryBase geometry = alignGeometry[i].Duplicate();
                 // The index is the position in the input list, so distribution follows input
                 // order, not position in space.
                 GeometryBase alignedGeometry = AlignGeometry(geometry, targetPoint, alignmentType, totalBBox, i, alignGeometry.Count, customDistance);
@@ -99,13 +100,10 @@ namespace RenroVo
                     alignmentVector = new Vector3d(targetPoint.X - point.Location.X, 0, 0);
                     break;
                 case 1: // 右对齐
-                    // This does not give the same result as the right-align in
-                    // AlignGenericGeometry. The shift depends on the combined box width added to
-                    // the target.
-                    alignmentVector = new Vector3d(targetPoint.X - point.Location.X + totalBBox.Diagonal.X, 0, 0);
+                    alignmentVector = new Vector3d(targetPoint.X - point.Location.X, 0, 0);
                     break;
                 case 2: // 上对齐
-                    alignmentVector = new Vector3d(0, targetPoint.Y - point.Location.Y + totalBBox.Diagonal.Y, 0);
+                    alignmentVector = new Vector3d(0, targetPoint.Y - point.Location.Y, 0);
                     break;
                 case 3: // 下对齐
                     alignmentVector = new Vector3d(0, targetPoint.Y - point.Location.Y, 0);

@@ -95,6 +95,11 @@ namespace RenroVo
         {
             // Get or create the layer
             int layerIndex = EnsureLayer(RhinoDoc.ActiveDoc, layerName);
+            if (layerIndex < 0)
+            {
+                DA.SetData(0, "Invalid layer.");
+                return;
+            }
 
             // Create ObjectAttributes and set the layer index
             ObjectAttributes attributes = new ObjectAttributes();
@@ -120,8 +125,8 @@ namespace RenroVo
                 // If the layer does not exist, create a new one
                 layer = new Layer();
                 layer.Name = layerName;
-                // The index returned by Add is used directly; a failed add yields a negative index
-                // that is then assigned to the attributes.
+                // A failed add yields a negative index, which BakeGeometry reports instead of
+                // baking.
                 return doc.Layers.Add(layer);
             }
 

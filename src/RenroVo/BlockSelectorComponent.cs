@@ -121,8 +121,7 @@ namespace RenroVo
 
         private void ProcessInstanceObject(InstanceObject instanceObject, List<GeometryBase> geometries, List<string> names, bool decomposeAll)
         {
-            // Full decomposition works from the definition, so the instance's own transform is not
-            // applied to the collected geometry.
+            int first = geometries.Count;
             if (decomposeAll)
             {
                 ProcessInstanceDefinition(instanceObject.InstanceDefinition, geometries, names, true);
@@ -134,6 +133,14 @@ namespace RenroVo
                 // In the shallow path exactly one name is added per instance, regardless of how
                 // many nested blocks it contains.
                 names.Add(instanceObject.InstanceDefinition.Name);
+            }
+
+            // The collected geometry stands in the definition's coordinates; copies moved by the
+            // instance's transform stand where the instance sits, nested transforms included.
+            for (int i = first; i < geometries.Count; i++)
+            {
+                geometries[i] = geometries[i].Duplicate();
+                geometries[i].Transform(instanceObject.InstanceXform);
             }
         }
 
@@ -169,7 +176,7 @@ namespace RenroVo
                 if (obj is InstanceObject nestedInstanceObject)
                 {
                     // 嵌套块用几何对象代替
-                    var textDot = new TextDot(nestedInstanceObject.InstanceDefinition.Name, Point3d.Origin);
+                    var textDot = new TextDot(nestedInstanceObject.InstanceDefinition.Name, nestedInstanceObject.InsertionPoint);
                     geometries.Add(textDot);
                 }
                 else

@@ -66,12 +66,12 @@ namespace RenroVo
                 return;
             }
 
+            points.Clear();
+            vectors.Clear();
+
             if (!DA.GetData(1, ref density)) return;
             // arrowSize is a field, so a failed read keeps the previous value.
             if (!DA.GetData(2, ref arrowSize)) return;
-
-            points.Clear();
-            vectors.Clear();
 
             foreach (var path in curves.Paths)
             {

@@ -126,8 +126,8 @@ namespace RenroVo
                 totalUsedLength += (stockLength - remainingStock);
             }
 
-            // With no pieces, no bar is used and this divides zero by zero.
-            double overallUsagePercentage = (totalUsedLength / (totalStockUsed * stockLength)) * 100;
+            // With no pieces, no bar is used and the usage is 0.
+            double overallUsagePercentage = totalStockUsed > 0 ? (totalUsedLength / (totalStockUsed * stockLength)) * 100 : 0.0;
 
             string overallInfo = $"所需材料总数: {totalStockUsed}根, 总利用率: {overallUsagePercentage:F2}%\n切割组合:\n";
             overallInfo += string.Join("\n", patternCounts.Select(kvp => $"{kvp.Key} × {kvp.Value}支"));

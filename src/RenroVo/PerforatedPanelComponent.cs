@@ -101,10 +101,10 @@ namespace RenroVo
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"图片已变形，未等比缩放。原始尺寸: {bmp.Width}x{bmp.Height}，调整后尺寸: {width}x{height}。");
                 }
 
-                bmp = new Bitmap(bmp, new Size(width, height));
+                using (Bitmap loaded = bmp) bmp = new Bitmap(loaded, new Size(width, height));
             }
 
-            bmp = AdjustExposure(bmp, exposure);
+            using (Bitmap unadjusted = bmp) bmp = AdjustExposure(unadjusted, exposure);
 
             // Colours are inverted when the flag is false, so the default path works on the
             // negative of the image.
@@ -161,6 +161,7 @@ namespace RenroVo
                 }
             }
 
+            bmp.Dispose();
             return shapes;
         }
 
@@ -188,6 +189,7 @@ namespace RenroVo
             {
                 g.DrawImage(img, new Rectangle(0, 0, img.Width, img.Height), 0, 0, img.Width, img.Height, GraphicsUnit.Pixel, attributes);
             }
+            attributes.Dispose();
 
             return resultImg;
         }

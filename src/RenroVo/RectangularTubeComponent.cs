@@ -87,13 +87,10 @@ namespace RenroVo
                 return;
             }
             perpFrame.Origin = path.PointAtStart;
-            // The section is built on the input plane moved to the path start, not on the
-            // perpendicular frame computed above, so its orientation follows the input plane.
-            frame.Origin = path.PointAtStart;
 
             // 创建矩形截面
             Rectangle3d rectangle = new Rectangle3d(
-                frame,
+                perpFrame,
                 new Interval(-width / 2, width / 2),
                 new Interval(-height / 2, height / 2)
             );
@@ -112,16 +109,12 @@ namespace RenroVo
             // 封盖端面
             if (cap)
             {
-                // Caps are made from the start section only.
-                var caps = Brep.CreatePlanarBreps(new Curve[] { section }, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-                if (caps != null && caps.Length > 0)
+                // Both open ends are capped and joined to the first sweep result, which is the
+                // only brep output, so the tube is closed.
+                var capped = tube[0].CapPlanarHoles(RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                if (capped != null)
                 {
-                    foreach (Brep brep in caps)
-                    {
-                        // Caps are appended to the first sweep result, which is the only brep
-                        // output.
-                        tube[0].Append(brep);
-                    }
+                    tube[0] = capped;
                 }
             }
 

@@ -134,17 +134,31 @@ namespace Rhino.Geometry
             return new[] { Ruled(sections, false) };
         }
 
-        public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops, double tolerance)
+        // Closes each planar loop of naked edges (edges of one face only) with a face; null when no hole is capped.
+        public Brep CapPlanarHoles(double tolerance)
         {
-            var result = new List<Brep>();
-            foreach (Curve loop in inputLoops.Where(c => c.IsClosed))
+            var naked = faces.SelectMany(f => f.Select((p, i) => (From: p, To: f[(i + 1) % f.Length]))).ToList();
+            naked = naked.Where(e => naked.Count(o => SameEdge(e.From, e.To, o.From, o.To, tolerance)) == 1).ToList();
+            Brep capped = DuplicateBrep();
+            while (naked.Count > 0)
             {
-                var brep = new Brep();
-                Point3d[] points = loop.Points;
-                brep.AddFace(points.Take(points.Length - 1).ToArray());
-                result.Add(brep);
+                var loop = new List<Point3d> { naked[0].From };
+                Point3d end = naked[0].To;
+                naked.RemoveAt(0);
+                int next;
+                while ((next = naked.FindIndex(e => e.From.DistanceTo(end) <= tolerance || e.To.DistanceTo(end) <= tolerance)) >= 0)
+                {
+                    loop.Add(end);
+                    end = naked[next].From.DistanceTo(end) <= tolerance ? naked[next].To : naked[next].From;
+                    naked.RemoveAt(next);
+                }
+                Point3d[] points = loop.ToArray();
+                Vector3d normal = FaceNormal(points);
+                if (points.Length > 2 && end.DistanceTo(points[0]) <= tolerance && normal.Length > 0 &&
+                    points.All(p => Math.Abs(Vector3d.Dot(p - points[0], normal)) <= tolerance))
+                    capped.AddFace(points);
             }
-            return result.Count == 0 ? null : result.ToArray();
+            return capped.faces.Count > faces.Count ? capped : null;
         }
 
         public static Brep[] JoinBreps(IEnumerable<Brep> brepsToJoin, double tolerance)

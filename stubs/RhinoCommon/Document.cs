@@ -72,6 +72,10 @@ namespace Rhino.DocObjects
         }
 
         public InstanceDefinition InstanceDefinition { get; }
+
+        // Places the definition's geometry; the identity unless set.
+        public Transform InstanceXform { get; set; } = Transform.Translation(0, 0, 0);
+        public Point3d InsertionPoint => InstanceXform.Apply(Point3d.Origin);
     }
 
     public class InstanceDefinition
