@@ -79,9 +79,8 @@ namespace RenroVo
         {
             // Points get their own branch because it measures from Location, not from a bounding
             // box.
-            if (geometry is Rhino.Geometry.Point)
+            if (geometry is Rhino.Geometry.Point point)
             {
-                Rhino.Geometry.Point point = geometry as Rhino.Geometry.Point;
                 return AlignPoint(point, targetPoint, alignmentType, totalBBox, index, totalCount, customDistance);
             }
             else

@@ -53,9 +53,8 @@ namespace RenroVo
                                 
                 }
             
-            GH_Structure<GH_Curve> curves = new GH_Structure<GH_Curve>();
             int density = 10; // 默认密度为10
-            bool hasInput = DA.GetDataTree(0, out curves) && !curves.IsEmpty;
+            bool hasInput = DA.GetDataTree(0, out GH_Structure<GH_Curve> curves) && !curves.IsEmpty;
 
             // Clearing on empty input removes arrows left over from the previous solve.
             if (!hasInput)

@@ -50,12 +50,7 @@ namespace RenroVo
             // The curve must be added before PerformUnroll to be carried along with the surface.
             if (hasCurve) unroller.AddFollowingGeometry(curve);
 
-            Brep[] unrolledSurfaces;
-            Curve[] unrolledCurves;
-            Point3d[] unrolledPoints;
-            TextDot[] unrolledDots;
-
-            unrolledSurfaces = unroller.PerformUnroll(out unrolledCurves, out unrolledPoints, out unrolledDots);
+            Brep[] unrolledSurfaces = unroller.PerformUnroll(out Curve[] unrolledCurves, out Point3d[] unrolledPoints, out TextDot[] unrolledDots);
 
             // Nothing is output when the unroll fails. Curves are output only together with
             // surfaces, and a curve that could not be mapped is left out.
