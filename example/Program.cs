@@ -1,4 +1,4 @@
-// The start: does Grasshopper's part for the plug-in. With no arguments it lists the components
+// Does Grasshopper's part for the plug-in. With no arguments it lists the components
 // it finds in the RenroVo assembly; with a component's nickname or class name it sets the inputs
 // from the arguments, solves the component once and prints what came out; with --menu ITEM it
 // clicks that item of the component's context menu.

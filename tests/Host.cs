@@ -16,7 +16,7 @@ namespace RenroVo.Tests
     /// </summary>
     internal static class Host
     {
-        // The licence state is static; only a test's own code sets it, to reach the jobs behind it.
+        // The licence state is static; only a test's own code sets it, to reach the components behind it.
         public static void SetLicence(bool initialized, bool licensed)
         {
             var flags = BindingFlags.NonPublic | BindingFlags.Static;

@@ -8,9 +8,9 @@ using Xunit;
 
 namespace RenroVo.Tests
 {
-    public class DocumentJobsTests
+    public class DocumentComponentTests
     {
-        public DocumentJobsTests() => Host.SetLicence(true, true);
+        public DocumentComponentTests() => Host.SetLicence(true, true);
 
         [Fact]
         public void BakeAddsTheGeometryToTheDocumentOnTheNamedLayerMadeOnce()
